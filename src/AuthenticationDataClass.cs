@@ -99,6 +99,9 @@ namespace Lorvolin.Bus.AdminConsole.AcForms
 
         //ver.4.39
         private int _fileVerID;
+        // Save's result for BootAdmin2.cif when an old file is migrated. Load keeps the old file
+        // unless it is Ok.
+        private int _versionUpSaveResult;
 
         #endregion フィールド
         #region プロパティ
@@ -279,7 +282,7 @@ namespace Lorvolin.Bus.AdminConsole.AcForms
             
             if (File.Exists(fullPath))
             {
-                FileStream fstream = new FileStream(fullPath, FileMode.Open, FileAccess.Read);
+                using FileStream fstream = new FileStream(fullPath, FileMode.Open, FileAccess.Read);
                 // A file shorter than the header is rejected before any index into fileData is
                 // used.
                 if (fstream.Length < FileHeader.HeaderSize)
@@ -338,12 +341,13 @@ namespace Lorvolin.Bus.AdminConsole.AcForms
                 // gave. Only isVersionUp decides whether the old or new key and layout are used.
                 _fileVerID = (int)FileVerID.V200;   //仮にファイルIDをV2.0にして変数にセットする
                 // When isVersionUp is true, this call converts the entries and writes
-                // BootAdmin2.cif through Save before returning. So the new file exists before the
-                // old one is deleted below.
+                // BootAdmin2.cif through Save before returning. The old file is deleted below only
+                // when that save succeeded; otherwise it stays, LastErrText holds the error, and
+                // the migration runs again on the next start.
                 SetBodyData(data, isVersionUp);
 
                 //ファイルが旧形式だった場合は、新形式ファイルにセーブしなおして、旧ファイルを削除する
-                if (isVersionUp)
+                if (isVersionUp && _versionUpSaveResult == (int)RetCode.Ok)
                 {
                     try
                     {
@@ -430,7 +434,7 @@ namespace Lorvolin.Bus.AdminConsole.AcForms
             // message is kept in LastErrText and nothing is thrown.
             try
             {
-                Stream stream = new FileStream(fullPath, FileMode.Create, FileAccess.Write);
+                using Stream stream = new FileStream(fullPath, FileMode.Create, FileAccess.Write);
                 stream.Write(fileData, 0, fileData.Length);
                 stream.Close();
             }
@@ -665,7 +669,7 @@ namespace Lorvolin.Bus.AdminConsole.AcForms
                 // This saves to SharedInstance.AppDataPath, not to the folder that was passed to
                 // Load. Load's reload of BootAdmin2.cif only finds this file when the two folders
                 // are the same.
-                Save(SharedInstance.AppDataPath);
+                _versionUpSaveResult = Save(SharedInstance.AppDataPath);
             }
         }
 

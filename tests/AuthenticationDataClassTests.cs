@@ -70,6 +70,15 @@ namespace Lorvolin.Bus.AdminConsole.Tests
             File.WriteAllBytes(oldPath, header.Concat(body).ToArray());
             SharedInstance.AppDataPath = folder;
 
+            // While BootAdmin2.cif cannot be written, the old file must stay.
+            string blocker = Directory.CreateDirectory(Path.Combine(folder, FILENAME_2)).FullName;
+            AuthenticationDataClass failed = new AuthenticationDataClass();
+            Assert.True(failed.Load(folder, failed.ExistFile(folder)));
+            Assert.True(File.Exists(oldPath));
+            Assert.NotEmpty(failed.LastErrText);
+            Assert.Equal(("camera-user", "camera-pass"), (failed.Camera.User, failed.Camera.Password));
+            Directory.Delete(blocker);
+
             AuthenticationDataClass auth = new AuthenticationDataClass();
             Assert.True(auth.Load(folder, auth.ExistFile(folder)));
 
