@@ -117,7 +117,7 @@ namespace Lorvolin.Bus.AdminConsole.Tests
             auth.Save(folder);
             string path = Path.Combine(folder, FILENAME_2);
             byte[] good = File.ReadAllBytes(path);
-            foreach ((int index, byte value) in new[] { (0, (byte)'x'), ((int)HeaderIndex.MajorVer, (byte)2), ((int)HeaderIndex.HeaderSize, (byte)(good[10] ^ 1)) })
+            foreach ((int index, byte value) in new[] { (0, (byte)'x'), ((int)HeaderIndex.MajorVer, (byte)2), ((int)HeaderIndex.HeaderSize, (byte)(good[(int)HeaderIndex.HeaderSize] ^ 1)) })
             {
                 byte[] damaged = (byte[])good.Clone();
                 damaged[index] = value;
